@@ -2,7 +2,6 @@ using System;
 using SMath.Controls;
 using SMath.Manager;
 using SMath.Drawing;
-using SMath.Graphing;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using Specifics = SMath.Drawing.Graphics.Specifics;

@@ -67,6 +67,20 @@ namespace CFLabelRegion
 
     public PictureBox picBox = new PictureBox();
 
+    /// <summary>
+    /// Runs for one double-click time after a click on the label; a click while it runs opens the
+    /// font dialog.
+    /// </summary>
+    Timer dblclick = CreateDoubleClickTimer();
+
+    static Timer CreateDoubleClickTimer()
+    {
+      Timer timer = new Timer();
+      timer.Interval = SystemInformation.DoubleClickTime;
+      timer.Tick += delegate { timer.Enabled = false; };
+      return timer;
+    }
+
     public CFLabelRegion(SessionProfile sessionProfile) : base(sessionProfile)
     {
       DescriptionLocation = ElementPosition.Below;

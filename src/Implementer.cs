@@ -3,7 +3,6 @@ using System.Text;
 using SMath.Controls;
 using SMath.Manager;
 using SMath.Drawing;
-using SMath.Graphing;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Resources;
