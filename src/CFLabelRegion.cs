@@ -33,6 +33,9 @@ namespace CFLabelRegion
       set
       {
         canv.TagFont = value;
+        // The point size that is saved and copied follows the font, also when undo or another
+        // region sets it.
+        canv.TagFontSizeInPoints = value.Unit == GraphicsUnit.Pixel ? value.Size * 72f / 96f : value.SizeInPoints;
         // Only font changes create an undo step; the other properties are recomputed on
         // evaluation.
         CreateHistoryStep("TagFont");
