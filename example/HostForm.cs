@@ -1,3 +1,4 @@
+// Stand-in for the host program: a small window that loads the plug-in as the host would.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
