@@ -52,12 +52,7 @@ namespace SMath.Math
     /// </summary>
     static double Number(Term[] part)
     {
-      double d;
-      string text = part[0].Text;
-      if (part.Length == 1 && text.Length > 0 && (char.IsDigit(text[0]) || text[0] == '-')
-        && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
-        return d;
-      return double.NaN;
+      return part.Length == 1 ? TermsConverter.NumberValue(part[0].Text) : double.NaN;
     }
 
     static double Calculate(string op, double[] v)

@@ -57,8 +57,8 @@ namespace SMath.Manager
     /// </summary>
     static string FormatNumber(string text)
     {
-      double d;
-      if (text.Length == 0 || !char.IsDigit(text[0]) && text[0] != '-' || !double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
+      double d = NumberValue(text);
+      if (double.IsNaN(d))
         return null;
       double size = System.Math.Abs(d);
       if (size >= 1e6 || size < 1e-4 && d != 0)
@@ -73,6 +73,18 @@ namespace SMath.Manager
         return mantissa.ToString("0.####", CultureInfo.InvariantCulture) + "*10^" + exponent;
       }
       return d.ToString("0.####", CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// The value of a number term's text, else NaN; names never start with a digit or a minus.
+    /// </summary>
+    internal static double NumberValue(string text)
+    {
+      double d;
+      if (text.Length > 0 && (char.IsDigit(text[0]) || text[0] == '-')
+        && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
+        return d;
+      return double.NaN;
     }
 
     static string Bracket(KeyValuePair<string, int> part, bool needed)
