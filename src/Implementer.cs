@@ -68,7 +68,9 @@ namespace CFLabelRegion
             // When the dialog has not been accepted, the other regions keep their font.
             if (fontChanged)
             {
-              CFLabelRegion clr = (CFLabelRegion)args.CurrentRegion;
+              CFLabelRegion clr = args.CurrentRegion as CFLabelRegion;
+              if (clr == null)
+                return;
 
               clr.TagFont = font;
 

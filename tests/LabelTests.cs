@@ -184,6 +184,51 @@ namespace CFLabelRegion.Tests
     }
 
     [Fact]
+    public void SettingsGivesTheAcceptedFontToTheOtherLabels()
+    {
+      CFLabelRegion first = Evaluate("\"a\"");
+      first.TagFont = new Font(FontFamily.GenericSerif, 16, FontStyle.Bold, GraphicsUnit.Pixel);
+      CFLabelRegion other = Evaluate("\"b\"");
+      RegionBase[] selection = { first, new MathRegion(new SessionProfile()), other };
+      MenuButton settings = plugin.GetContextMenuItems(new MenuContext(selection))[2];
+      Accepting(delegate
+        {
+          foreach (RegionBase region in selection)
+          {
+            MenuButtonArgs args = new MenuButtonArgs(new SessionProfile());
+            args.CurrentRegion = region;
+            settings.Action(args);
+          }
+        });
+      Assert.Equal(first.TagFont, other.TagFont);
+      Assert.Equal(16, other.TagFont.Size, 3);
+    }
+
+    /// <summary>
+    /// Runs open while a timer presses OK on the modal dialog it shows, as a user who accepts the
+    /// dialog as it opens.
+    /// </summary>
+    static void Accepting(Action open)
+    {
+      using (Timer timer = new Timer())
+      {
+        timer.Interval = 100;
+        timer.Tick += delegate
+        {
+          foreach (Form form in Application.OpenForms)
+            if (form.Modal && form.AcceptButton != null)
+            {
+              timer.Stop();
+              form.AcceptButton.PerformClick();
+              return;
+            }
+        };
+        timer.Start();
+        open();
+      }
+    }
+
+    [Fact]
     public void SaveAndOpenKeepTheLabel()
     {
       CFLabelRegion region = Evaluate("mat(\"Hi\";\"red\";\"#102030\";\"whiteframe\";4;1)");
