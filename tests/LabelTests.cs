@@ -175,12 +175,16 @@ namespace CFLabelRegion.Tests
       region.CreateHistoryStep("Insert");
       Font earlier = region.TagFont;
       Size size = region.picBox.Size;
-      region.TagFont = new Font(FontFamily.GenericSerif, 40, FontStyle.Bold, GraphicsUnit.Pixel);
+      region.TagFont = new Font(FontFamily.GenericSerif, 32, FontStyle.Bold, GraphicsUnit.Pixel);
       region.UpdateSize();
       Assert.NotEqual(size, region.picBox.Size);
+      // The dialog, accepted as shown, keeps that font and sets its point size, which the undo
+      // must bring back too.
+      Accepting(delegate { region.SettingsDialog(); });
       region.Undo();
       Assert.Equal(earlier, region.TagFont);
       Assert.Equal(size, region.picBox.Size);
+      Assert.Contains("10pt", Save(region).GetAttribute("font"));
     }
 
     [Fact]
