@@ -99,29 +99,31 @@ namespace CFLabelRegion
       // A fully transparent background is not filled, leaving what lies behind visible.
       if (BackgroundColor.A > 0)
       {
-        g.FillRectangle(new SolidBrush(BackgroundColor), r);
+        using (SolidBrush brush = new SolidBrush(BackgroundColor))
+          g.FillRectangle(brush, r);
       }
 
       if (TagStyle == TagStyleType.Button3D)
       {
-        LinearGradientBrush lgb = new LinearGradientBrush(r, Color.FromArgb(40, 255, 255, 255), Color.FromArgb(60, 0, 0, 0), LinearGradientMode.Vertical);
-        g.FillRectangle(lgb, r);
+        using (LinearGradientBrush lgb = new LinearGradientBrush(r, Color.FromArgb(40, 255, 255, 255), Color.FromArgb(60, 0, 0, 0), LinearGradientMode.Vertical))
+          g.FillRectangle(lgb, r);
       }
       else if (TagStyle == TagStyleType.ButtonGlossy)
       {
-        LinearGradientBrush lgb1 = new LinearGradientBrush(r, Color.FromArgb(0, 255, 255, 255), Color.FromArgb(50, 0, 0, 0), LinearGradientMode.Vertical);
-        g.FillRectangle(lgb1, r);
+        using (LinearGradientBrush lgb1 = new LinearGradientBrush(r, Color.FromArgb(0, 255, 255, 255), Color.FromArgb(50, 0, 0, 0), LinearGradientMode.Vertical))
+          g.FillRectangle(lgb1, r);
         // The highlight covers the upper half and starts one pixel higher, so the gradient begins
         // above the top edge.
         RectangleF r2 = new RectangleF(pos.X, pos.Y - 1, EffectiveSize.Width, EffectiveSize.Height / 2 + 1);
-        LinearGradientBrush lgb2 = new LinearGradientBrush(r2, Color.FromArgb(80, 255, 255, 255), Color.FromArgb(30, 255, 255, 255), LinearGradientMode.Vertical);
-        g.FillRectangle(lgb2, r2);
+        using (LinearGradientBrush lgb2 = new LinearGradientBrush(r2, Color.FromArgb(80, 255, 255, 255), Color.FromArgb(30, 255, 255, 255), LinearGradientMode.Vertical))
+          g.FillRectangle(lgb2, r2);
       }
       else if (TagStyle == TagStyleType.WhiteFrame)
       {
         // The width and height are reduced by one because DrawRectangle includes its right and
         // bottom edge pixels.
-        g.DrawRectangle(new Pen(Color.White, 1f), pos.X, pos.Y, EffectiveSize.Width - 1, EffectiveSize.Height - 1);
+        using (Pen pen = new Pen(Color.White, 1f))
+          g.DrawRectangle(pen, pos.X, pos.Y, EffectiveSize.Width - 1, EffectiveSize.Height - 1);
       }
       if (MR != null)
       {
@@ -130,7 +132,8 @@ namespace CFLabelRegion
         MR.DrawToBitmap(e.Graphics, new Point((int)pos.X + 2, (int)pos.Y + 2));
       }
       else
-        g.DrawString(Tag, TagFont, new SolidBrush(ForegroundColor), r, SF);
+        using (SolidBrush brush = new SolidBrush(ForegroundColor))
+          g.DrawString(Tag, TagFont, brush, r, SF);
     }
 
     protected override void Resize()
@@ -169,7 +172,8 @@ namespace CFLabelRegion
         }
         else
         {
-          using (Graphics g = Graphics.FromImage(new Bitmap(1, 1)))
+          using (Bitmap bitmap = new Bitmap(1, 1))
+          using (Graphics g = Graphics.FromImage(bitmap))
           {
             // Three extra "#" characters widen the measurement, and the measurement has no wrap
             // limit, so the text stays on one line.
@@ -217,28 +221,31 @@ namespace CFLabelRegion
 
       if (BackgroundColor.A > 0)
       {
-        g.FillRectangle(new SolidBrush(BackgroundColor), r);
+        using (SolidBrush brush = new SolidBrush(BackgroundColor))
+          g.FillRectangle(brush, r);
       }
 
       if (TagStyle == TagStyleType.Button3D)
       {
-        LinearGradientBrush lgb = new LinearGradientBrush(r, Color.FromArgb(40, 255, 255, 255), Color.FromArgb(60, 0, 0, 0), LinearGradientMode.Vertical);
-        g.FillRectangle(lgb, r);
+        using (LinearGradientBrush lgb = new LinearGradientBrush(r, Color.FromArgb(40, 255, 255, 255), Color.FromArgb(60, 0, 0, 0), LinearGradientMode.Vertical))
+          g.FillRectangle(lgb, r);
       }
       else if (TagStyle == TagStyleType.ButtonGlossy)
       {
-        LinearGradientBrush lgb1 = new LinearGradientBrush(r, Color.FromArgb(0, 255, 255, 255), Color.FromArgb(50, 0, 0, 0), LinearGradientMode.Vertical);
-        g.FillRectangle(lgb1, r);
+        using (LinearGradientBrush lgb1 = new LinearGradientBrush(r, Color.FromArgb(0, 255, 255, 255), Color.FromArgb(50, 0, 0, 0), LinearGradientMode.Vertical))
+          g.FillRectangle(lgb1, r);
         RectangleF r2 = new RectangleF(position.X, position.Y - 1, EffectiveSize.Width, EffectiveSize.Height / 2 + 1);
-        LinearGradientBrush lgb2 = new LinearGradientBrush(r2, Color.FromArgb(80, 255, 255, 255), Color.FromArgb(30, 255, 255, 255), LinearGradientMode.Vertical);
-        g.FillRectangle(lgb2, r2);
+        using (LinearGradientBrush lgb2 = new LinearGradientBrush(r2, Color.FromArgb(80, 255, 255, 255), Color.FromArgb(30, 255, 255, 255), LinearGradientMode.Vertical))
+          g.FillRectangle(lgb2, r2);
       }
       else if (TagStyle == TagStyleType.WhiteFrame)
       {
-        g.DrawRectangle(new Pen(Color.White, 1f), position.X, position.Y, EffectiveSize.Width - 1, EffectiveSize.Height - 1);
+        using (Pen pen = new Pen(Color.White, 1f))
+          g.DrawRectangle(pen, position.X, position.Y, EffectiveSize.Width - 1, EffectiveSize.Height - 1);
       }
 
-      g.DrawString(Tag, TagFont, new SolidBrush(ForegroundColor), r, SF);
+      using (SolidBrush brush = new SolidBrush(ForegroundColor))
+        g.DrawString(Tag, TagFont, brush, r, SF);
     }
   }
 }
