@@ -293,6 +293,10 @@ namespace CFLabelRegion
       }
       catch
       { }
+      finally
+      {
+        fd.Dispose();
+      }
 
       return false;
     }
@@ -410,7 +414,11 @@ namespace CFLabelRegion
           var e = new PaintEventOptions(g, new RectangleF(0, 0, canv.EffectiveSize.Width, canv.EffectiveSize.Height));
           canv.OnPaint(e);
         }
+        // The picture it replaces is released once the new one is shown.
+        Image old = picBox.BackgroundImage;
         picBox.BackgroundImage = bm.Unwrap<System.Drawing.Bitmap>();
+        if (old != null)
+          old.Dispose();
       }
     }
   }
