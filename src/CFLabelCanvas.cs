@@ -4,7 +4,6 @@ using SMath.Manager;
 using SMath.Drawing;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using Specifics = SMath.Drawing.Graphics.Specifics;
 using Graphics = System.Drawing.Graphics;
 
 namespace CFLabelRegion

@@ -1,8 +1,6 @@
-using System;
 using SMath.Controls;
 using SMath.Manager;
 using System.Drawing;
-using System.Drawing.Design;
 
 namespace CFLabelRegion
 {

@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Windows.Forms;
 using SMath.Controls;
 using SMath.Controls.Rendering;
@@ -8,7 +7,6 @@ using SMath.Manager;
 using SMath.Math;
 using System.Drawing;
 using SMath;
-using LabelRes = CFLabelRegion.Resources;
 using Specifics = SMath.Drawing.Graphics.Specifics;
 
 namespace CFLabelRegion

@@ -1,13 +1,9 @@
 using System;
-using System.Text;
 using SMath.Controls;
 using SMath.Manager;
 using SMath.Drawing;
 using System.Drawing;
-using System.Drawing.Drawing2D;
-using System.Resources;
 using Res = CFLabelRegion.Resources;
-using System.Windows.Forms;
 using Specifics = SMath.Drawing.Graphics.Specifics;
 
 namespace CFLabelRegion
