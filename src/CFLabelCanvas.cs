@@ -144,7 +144,7 @@ namespace CFLabelRegion
     public void UpdateSize()
     {
       // An empty or null tag keeps the 22 by 22 placeholder size.
-      Size temp = EmptySize;
+      Size size = EmptySize;
       if (!string.IsNullOrEmpty(Tag))
       {
         // An "S:" prefix, checked without regard to case, makes the rest of the text be parsed as
@@ -167,7 +167,7 @@ namespace CFLabelRegion
             MR.ErrorTerm = 0;
             MR.PrePainter();
           }
-          temp = MR.BaseSize;
+          size = MR.BaseSize;
         }
         else
         {
@@ -176,20 +176,20 @@ namespace CFLabelRegion
           {
             // Three extra "#" characters widen the measurement, and the measurement has no wrap
             // limit, so the text stays on one line.
-            Size tempsize = g.MeasureString(Tag + "###", TagFont, int.MaxValue, SF).ToSize();
+            Size textSize = g.MeasureString(Tag + "###", TagFont, int.MaxValue, SF).ToSize();
             // Four pixels of padding are added on every side.
-            temp = new Size(tempsize.Width + 8, tempsize.Height + 8);
+            size = new Size(textSize.Width + 8, textSize.Height + 8);
             // Clearing MR switches painting back to plain text.
             MR = null;
           }
         }
       }
-      EffectiveSize = temp;
+      EffectiveSize = size;
       // Size is assigned only when it changes, which avoids redundant resize work in the base
       // class.
-      if (Size != temp)
+      if (Size != size)
       {
-        Size = temp;
+        Size = size;
       }
     }
 

@@ -139,36 +139,36 @@ namespace CFLabelRegion
           }
           else if (param.Length > 4)
           {
-            Term[] temp = Computation.Preprocessing(param[1], ref store);
+            Term[] argument = Computation.Preprocessing(param[1], ref store);
             // An unquoted value or an empty string "" falls back to the default colour.
-            if (!temp[0].Text.StartsWith("\"") || temp[0].Text.Length == 2)
+            if (!argument[0].Text.StartsWith("\"") || argument[0].Text.Length == 2)
             {
               ForegroundColor = Color.Black;
             }
             else
             {
               // Removes the surrounding quotes, so "red" becomes red.
-              string s = temp[0].Text.Substring(1, temp[0].Text.Length - 2);
+              string s = argument[0].Text.Substring(1, argument[0].Text.Length - 2);
               ForegroundColor = GetColorByName(s);
             }
-            temp = Computation.Preprocessing(param[2], ref store);
-            if (!temp[0].Text.StartsWith("\"") || temp[0].Text.Length == 2)
+            argument = Computation.Preprocessing(param[2], ref store);
+            if (!argument[0].Text.StartsWith("\"") || argument[0].Text.Length == 2)
             {
               BackgroundColor = Color.White;
             }
             else
             {
-              string s = temp[0].Text.Substring(1, temp[0].Text.Length - 2);
+              string s = argument[0].Text.Substring(1, argument[0].Text.Length - 2);
               BackgroundColor = GetColorByName(s);
             }
             if (param.Length == 6)
             {
-              temp = Computation.Preprocessing(param[3], ref store);
-              if (temp[0].Text.StartsWith("\"") && temp[0].Text.Length > 2)
+              argument = Computation.Preprocessing(param[3], ref store);
+              if (argument[0].Text.StartsWith("\"") && argument[0].Text.Length > 2)
               {
                 try
                 {
-                  string s = temp[0].Text.Substring(1, temp[0].Text.Length - 2);
+                  string s = argument[0].Text.Substring(1, argument[0].Text.Length - 2);
                   // Style names are matched without regard to case; an unknown name leaves the
                   // Default style set above.
                   TagStyle = (CFLabelCanvas.TagStyleType)Enum.Parse(typeof(CFLabelCanvas.TagStyleType), s, true);

@@ -43,7 +43,7 @@ namespace CFLabelRegion
       FontInfo fi = context.CurrentRegions[0].Font;
       Font font = new Font(fi.Name, fi.Size, fi.Style);
 
-      MenuButton brdr = new MenuButton("Show border", delegate(MenuButtonArgs args)
+      MenuButton border = new MenuButton("Show border", delegate(MenuButtonArgs args)
         {
           CFLabelRegion clr = args.CurrentRegion as CFLabelRegion;
           if (clr == null)
@@ -54,8 +54,8 @@ namespace CFLabelRegion
         });
       // This cast throws if the first selected region is not a CFLabelRegion, unlike the "as"
       // checks inside the delegates.
-      brdr.Checked = ((CFLabelRegion)context.CurrentRegions[0]).TagBorder;
-      MenuButton sett = new MenuButton("Settings...", delegate(MenuButtonArgs args)
+      border.Checked = ((CFLabelRegion)context.CurrentRegions[0]).TagBorder;
+      MenuButton settings = new MenuButton("Settings...", delegate(MenuButtonArgs args)
         {
           // The action runs once per selected region; only the first one opens the dialog, and the
           // rest copy its font when it was accepted.
@@ -86,7 +86,7 @@ namespace CFLabelRegion
               font = cr.TagFont;
             }
         });
-      return new MenuButton[] { brdr, new MenuButton("-"), sett };
+      return new MenuButton[] { border, new MenuButton("-"), settings };
     }
 
     public string TagName { get { return "cflabel"; } }
