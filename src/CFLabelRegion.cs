@@ -188,7 +188,7 @@ namespace CFLabelRegion
           {
             // When the preprocessed terms cannot be converted, the original terms are evaluated
             // symbolically instead.
-            tag = TermsConverter.ToString(SMath.Math.Computation.SymbolicCalculation(Terms, ref store));
+            tag = TermsConverter.ToString(Computation.SymbolicCalculation(Terms, ref store));
           }
         }
 
@@ -307,7 +307,7 @@ namespace CFLabelRegion
     {
       int w = storage.Properties.GetInt32("width");
       int h = storage.Properties.GetInt32("height");
-      canv.EffectiveSize = new System.Drawing.Size(w, h);
+      canv.EffectiveSize = new Size(w, h);
       Tag = storage.Properties.GetString("tag");
       ForegroundColor = ColorTranslator.FromHtml(storage.Properties.GetString("color"));
       BackgroundColor = ColorTranslator.FromHtml(storage.Properties.GetString("bgcolor"));
@@ -315,7 +315,7 @@ namespace CFLabelRegion
       // Older files can hold a font in points; it is converted to pixels here and its point size
       // kept for saving.
       TagFont = (Font)fc.ConvertFromInvariantString(storage.Properties.GetString("font"));
-      if (TagFont.Unit == System.Drawing.GraphicsUnit.Point)
+      if (TagFont.Unit == GraphicsUnit.Point)
       {
         canv.TagFontSizeInPoints = TagFont.Size;
         TagFont = new Font(TagFont.FontFamily, TagFont.Size * 96f / 72f, TagFont.Style, GraphicsUnit.Pixel);
@@ -404,7 +404,7 @@ namespace CFLabelRegion
     {
       if (Evaluable && Tag != string.Empty)
       {
-        picBox.Size = new Size(canv.EffectiveSize.Width, canv.EffectiveSize.Height);
+        picBox.Size = canv.EffectiveSize;
         // The label is painted off screen at its measured size and used as the picture background.
         var bm = Specifics.CreateBitmap(canv.EffectiveSize.Width, canv.EffectiveSize.Height);
         using (var g = Specifics.GraphicsFromBitmap(bm))
@@ -414,7 +414,7 @@ namespace CFLabelRegion
         }
         // The picture it replaces is released once the new one is shown.
         Image old = picBox.BackgroundImage;
-        picBox.BackgroundImage = bm.Unwrap<System.Drawing.Bitmap>();
+        picBox.BackgroundImage = bm.Unwrap<Bitmap>();
         if (old != null)
           old.Dispose();
       }
